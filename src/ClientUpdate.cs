@@ -567,7 +567,7 @@ public class ClientUpdate {
                     }
                     else
                     {
-                        CreateFile(Application.persistentDataPath, versionFileName, apkVersionAsset.bytes);
+                        CreateFile(downloadDir, versionFileName, apkVersionAsset.bytes);
                     }
                 }
                 catch
@@ -701,7 +701,7 @@ public class ClientUpdate {
         string msg = string.Empty;
         foreach (AssetFileDes file in filelist)
         {
-            string CurrentPath = Application.persistentDataPath + "/" + file.fileName; //文件的绝对路径
+            string CurrentPath = downloadDir + file.fileName; //文件的绝对路径
             if (File.Exists(CurrentPath)) //判断是否存在文件
             {
                 string perssMd5 = GetMD5HashFromFile(CurrentPath); //计算文件MD5值
