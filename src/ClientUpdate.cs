@@ -90,6 +90,11 @@ public class ClientUpdate {
     public static IEnumerator CheckUpdate(UpdateFinish callback)
     {
         UpdateView.Instance.SetInfo("正在检测资源更新...");
+        // 上次检查失败后重试时，从头开始
+        NetWorkState = 1;
+        currentAssetFiles.Clear();
+        downLoadList.Clear();
+        totalSize = 0;
 
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
         UpdateView.Instance.SetInfo("正在检查网络状态...");
@@ -532,7 +537,7 @@ public class ClientUpdate {
             streamingAssetVersion = vers[1];
             OutLog2.Info("streamingApkVersion=" + streamingApkVersion + ",streamingAssetVersion=" + streamingAssetVersion);
         }
-        if (streamingApkVersion.CompareTo(localApkVersion) > 0 || ClientUpdate.ParserVersion(streamingAssetVersion, localAssetVersion) > 0)
+        if (string.IsNullOrEmpty(localApkVersion) || ClientUpdate.ParserVersion(streamingApkVersion, localApkVersion) > 0 || ClientUpdate.ParserVersion(streamingAssetVersion, localAssetVersion) > 0)
         {
 
             if (storeDir.Exists)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -84,6 +85,31 @@ public class RuleTests
         string collected = File.ReadAllText(persistent + "/outLog.txt");
         Assert.Contains("[Error] ErrorCode=1003,msg=a b&c", collected);
         Assert.DoesNotContain("after stop", collected);
+    }
+
+    [Fact]
+    public void UpdateCheckedAgainInTheSameRunAfterAFailedDownloadStartsAfresh()
+    {
+        string root = Directory.CreateTempSubdirectory("retry").FullName;
+        Application.streamingAssetsPath = root + "/streaming";
+        UrlCfg.cfgUrl = "file://" + root + "/cfg.xml";
+        StartTests.Write(root, "cfg.xml", "<cfg><cdn_url>file://" + root + "/cdn</cdn_url></cfg>");
+        StartTests.Write(root + "/streaming", "version.assetbundle", "apk:1.0.0\nres:1.0.0\n");
+        StartTests.Write(root + "/streaming", "assetslist.assetbundle", StartTests.Entry("a.txt", "a1", 2));
+        StartTests.Write(root + "/cdn/StreamingAssets", "version.assetbundle", "apk:1.0.0\nres:1.0.1\n");
+        StartTests.Write(root + "/cdn/StreamingAssets", "assetslist.assetbundle", StartTests.Entry("a.txt", "a2", 2));
+        new GameObject("ui").AddComponent<UpdateView>();
+        bool finished = false;
+        for (int run = 0; run < 2; run++)
+        {
+            IEnumerator update = ClientUpdate.CheckUpdate(() => finished = true);
+            while (update.MoveNext()) { }
+            // the first run fails (1006): a.txt is not on the CDN yet
+            StartTests.Write(root + "/cdn/StreamingAssets", "a.txt", "a2");
+        }
+        Assert.True(finished);
+        Assert.Equal(2, ClientUpdate.totalSize);
+        Assert.Equal("a2", File.ReadAllText(persistent + "/StreamingAssets/a.txt"));
     }
 
     [Fact]

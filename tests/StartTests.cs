@@ -35,13 +35,13 @@ public class StartTests
         Write(Cdn, "a.txt", "a2");
     }
 
-    private static void Write(string dir, string name, string text)
+    internal static void Write(string dir, string name, string text)
     {
         Directory.CreateDirectory(dir);
         File.WriteAllText(dir + "/" + name, text);
     }
 
-    private static string Entry(string name, string text, int length)
+    internal static string Entry(string name, string text, int length)
     {
         return name + "\n" + Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text))) + "\n" + length + "\n";
     }
