@@ -77,7 +77,7 @@ public class AppStart : MonoBehaviour
         else
         {
             AssetBundle bundle = www.assetBundle;
-            TextAsset text = bundle.LoadAsset<TextAsset>( bundle.GetAllAssetNames()[0] ) as TextAsset;
+            TextAsset text = bundle.LoadAsset<TextAsset>( bundle.GetAllAssetNames()[0] );
             Assembly assembly = Assembly.Load(text.bytes);
             gameObject.AddComponent(assembly.GetType("Main"));
             bundle.Unload(false);
