@@ -12,7 +12,7 @@ public class UpdateView : MonoBehaviour
     /// iOS上CDN有新的应用版本时确认框的提示
     public string IOSUpdateViewText = "发现新版本，请前往App Store更新游戏";
 
-    public btnDownload btnDownload;
+    public UpdateButton btnDownload;
 
     private Text info;
     private Text currVersion;
@@ -34,7 +34,7 @@ public class UpdateView : MonoBehaviour
         rightInfo = AddText(transform, "rightInfo");
         confirm = AddText(transform, "confirm");
         confirm.gameObject.SetActive(false);
-        btnDownload btnConfirm = AddButton(confirm.transform, "btnConfirm");
+        UpdateButton btnConfirm = AddButton(confirm.transform, "btnConfirm");
         btnConfirm.label.text = "确定";
         btnConfirm.onClick = OnConfirm;
         btnDownload = AddButton(transform, "btnDownload");
@@ -48,10 +48,10 @@ public class UpdateView : MonoBehaviour
         return go.AddComponent<Text>();
     }
 
-    private static btnDownload AddButton(Transform parent, string name)
+    private static UpdateButton AddButton(Transform parent, string name)
     {
         Text label = AddText(parent, name);
-        btnDownload button = label.gameObject.AddComponent<btnDownload>();
+        UpdateButton button = label.gameObject.AddComponent<UpdateButton>();
         button.label = label;
         return button;
     }
@@ -121,7 +121,7 @@ public class UpdateView : MonoBehaviour
 /// <summary>
 /// 按钮：收到点击（OnClick）时调用onClick
 /// </summary>
-public class btnDownload : MonoBehaviour
+public class UpdateButton : MonoBehaviour
 {
     public Text label;
 
