@@ -616,7 +616,7 @@ public class ClientUpdate {
 
 
     /// <summary>
-    /// 创建一个un6d文件
+    /// 创建一个assetbundle文件
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
